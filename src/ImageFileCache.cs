@@ -108,7 +108,7 @@ namespace Dazzle.PNAgent {
       }
 
       // Calculate path
-      string path = Config.ImageCacheDir + "\\" + key;
+      string path = Config.ImageCacheDir + Path.DirectorySeparatorChar + key;
       string pngPath = path + ".png";
 
       try {

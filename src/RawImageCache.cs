@@ -92,7 +92,7 @@ namespace Dazzle.PNAgent {
       string data;
       if (cache.TryGetValue(key, out data)) {
         if (data == flagExists) {
-          string path = Config.RawCacheDir + "\\" + key;
+          string path = Config.RawCacheDir + Path.DirectorySeparatorChar + key;
           try {
             if (File.Exists(path + ".raw")) {
               data = File.ReadAllText(path + ".raw");
@@ -128,7 +128,7 @@ namespace Dazzle.PNAgent {
       cache[key] = data;
 
       // Save to the file-cache
-      string path = Config.RawCacheDir + "\\" + key;
+      string path = Config.RawCacheDir + Path.DirectorySeparatorChar + key;
       string txtPath = path + ".raw";
       try {
         if (File.Exists(txtPath))
