@@ -98,7 +98,7 @@ namespace Dazzle.PNAgent {
     }
 
     /// <summary>
-    /// Adds (or updates) the provided bitmap and returns the filename where it is stored
+    /// Adds (or updates) the provided bitmap and returns the filename where it is stored, or null if saving fails
     /// </summary>
     public static string Put(string key, Bitmap data) {
 
@@ -121,15 +121,14 @@ namespace Dazzle.PNAgent {
           File.Delete(pngPath);
 
         data.Save(pngPath, ImageFormat.Png);
-        // Recorded only after Save succeeds; on failure the path is still returned but the key is
-        // not recorded.
+        // Recorded only after Save succeeds; on failure null is returned and the key is not recorded.
         cache[key] = pngPath;
         return pngPath;
       } catch (Exception e) {
         Tracer.PNA.UninterestingError(e, "Failed to overwrite bitmap");
       }
 
-      return pngPath;
+      return null;
     }
 
     /// <summary>

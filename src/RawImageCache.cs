@@ -133,7 +133,7 @@ namespace Dazzle.PNAgent {
       try {
         if (File.Exists(txtPath))
           File.Delete(txtPath);
-        File.WriteAllText(txtPath, data, Encoding.ASCII);
+        File.WriteAllText(txtPath, data, Encoding.UTF8);
       } catch (Exception e) {
         Tracer.PNA.Error(e, "Failed to write txt to cache");
       }

@@ -86,11 +86,11 @@ namespace Dazzle.PNAgent.Tests {
     [Fact]
     public void CachesReloadFromDiskAfterRestart() {
       string key = RawImageCache.GetKey("kept");
-      RawImageCache.Put(key, "kept");
+      RawImageCache.Put(key, "kept: café ☕");
       Restart(typeof(RawImageCache));
 
       Assert.True(File.Exists(Path.Combine(rawDir, key + ".raw")));
-      Assert.Equal("kept", RawImageCache.Get(key));
+      Assert.Equal("kept: café ☕", RawImageCache.Get(key));
 
       Directory.CreateDirectory(imageDir);
       string png = Path.Combine(imageDir, "new.png");
